@@ -66,6 +66,8 @@ public class LocalServer : MonoBehaviour
             return;
 
         textToRead = current;
+        if (TestElevenLabsUI.instance != null)
+            TestElevenLabsUI.instance.selectedText = current;
 
         // Compare the copied text to the actual last played text
         if (textToRead == lastPlayedText && lastClip != null)
