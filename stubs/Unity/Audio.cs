@@ -8,9 +8,9 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         private float[] samples;
+        private int channels;
+        private int frequency;
 
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
         public float length => (float)samples.Length / channels / frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)

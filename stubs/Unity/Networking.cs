@@ -15,12 +15,13 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         private static readonly HttpClient client = new HttpClient();
         private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
+        private readonly string url;
+        private readonly string method;
 
         public UnityWebRequest(string url, string method)
         {
@@ -28,8 +29,6 @@ namespace UnityEngine.Networking
             this.method = method;
         }
 
-        public string url { get; set; }
-        public string method { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; } = Result.InProgress;

@@ -70,12 +70,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
 
-        public override string name
-        {
-            get => gameObject.name;
-            set => gameObject.name = value;
-        }
-
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
@@ -128,7 +122,6 @@ namespace UnityEngine
 
     public struct Vector3
     {
-        public float x, y, z;
     }
 
     /// <summary>

@@ -155,14 +155,10 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
     /// <summary>
     /// A running coroutine: a stack of iterators, the top one waiting on what it last yielded.
     /// </summary>
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         private object waitingFor;
@@ -239,7 +235,7 @@ namespace UnityEngine
         public override bool keepWaiting => predicate();
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         public virtual bool isDone => true;
     }

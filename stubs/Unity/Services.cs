@@ -11,7 +11,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -147,9 +146,6 @@ namespace UnityEngine
 
     public enum FullScreenMode
     {
-        ExclusiveFullScreen,
-        FullScreenWindow,
-        MaximizedWindow,
         Windowed
     }
 
