@@ -115,7 +115,7 @@ public class Scene
     }
 
     /// <summary>
-    /// A user's action, taken in at the next frame.
+    /// A user's action, taken in by one frame of the loop, as the event system takes input.
     /// </summary>
     public void Input(Action action)
     {
@@ -222,7 +222,7 @@ public class Scene
     }
 
     /// <summary>
-    /// A button labelled with its name; the click calls onClick when given.
+    /// A button whose click calls onClick when given.
     /// </summary>
     private Button AddButton(string name, UnityEngine.Events.UnityAction onClick = null)
     {

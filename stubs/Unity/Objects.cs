@@ -11,7 +11,7 @@ namespace UnityEngine
     /// </summary>
     public class Object
     {
-        public virtual string name { get; set; }
+        public string name { get; set; }
 
         public static implicit operator bool(Object exists)
         {

@@ -96,7 +96,7 @@ namespace UnityEngine
         /// </summary>
         public static T Find<T>() where T : Component
         {
-            return objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<T>()).FirstOrDefault(c => c != null);
+            return ActiveObjects().Select(o => o.GetComponent<T>()).FirstOrDefault(c => c != null);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace UnityEngine
 
         private static List<MonoBehaviour> ActiveBehaviours()
         {
-            return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
+            return ActiveObjects().SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
         }
 
         private static void SendMessage(MonoBehaviour target, string method)
@@ -207,8 +207,6 @@ namespace UnityEngine
                     return instruction.keepWaiting;
                 case AsyncOperation operation:
                     return !operation.isDone;
-                case Coroutine coroutine:
-                    return !coroutine.done;
                 default:
                     return false;
             }

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's UI (UnityEngine.Events, UnityEngine.UI, UnityEngine.EventSystems)
 // and for TextMeshPro (TMPro): the controls that the scripts and the scene use, with only the members
 // they call.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
