@@ -35,4 +35,10 @@ public class LogManager : MonoBehaviour
     {
         Application.logMessageReceived -= LogCallback;
     }
+
+    // A scene unloaded before quitting destroys this object; the handler goes with it.
+    void OnDestroy()
+    {
+        Application.logMessageReceived -= LogCallback;
+    }
 }

@@ -334,6 +334,7 @@ public class OneNoteHelper : MonoBehaviour
 
     public async void CallOneNote(bool forceKillFirst = false)
     {
+        bool launching = false;
         try
         {
             if (forceKillFirst)
@@ -373,7 +374,7 @@ public class OneNoteHelper : MonoBehaviour
                 return;
             }
 
-            isLaunchingOneNote = true;
+            isLaunchingOneNote = launching = true;
 
             UnityEngine.Debug.Log("OneNote is not running. Launching...");
 
@@ -385,7 +386,7 @@ public class OneNoteHelper : MonoBehaviour
 
                 try
                 {
-                    Process.Start(executablePath);
+                    Process.Start(executablePath)?.Dispose();
                 }
                 catch (System.Exception ex)
                 {
@@ -411,8 +412,9 @@ public class OneNoteHelper : MonoBehaviour
         }
         finally
         {
-            // Runs on every exit path, so the flag cannot stay set after a failed launch.
-            isLaunchingOneNote = false;
+            // Runs on every exit path, so the flag cannot stay set after a failed launch. Only the
+            // call that set it clears it, so a call turned away does not free a launch in progress.
+            if (launching) isLaunchingOneNote = false;
         }
     }
 
@@ -470,6 +472,8 @@ public class OneNoteHelper : MonoBehaviour
             }
             else
             {
+                // Cleared first, or CallOneNote would see the wait still running and not launch.
+                isWaitingForCleanup = false;
                 CallOneNote(false);
             }
         }
@@ -595,8 +599,8 @@ public class OneNoteHelper : MonoBehaviour
         try
         {
             // The namespace is picked from the executable's major version; it must match the
-            // hierarchy XML or every XPath below finds nothing. For example, major version 16 maps
-            // to the 2013 namespace.
+            // hierarchy XML or every XPath below finds nothing. XML asked for in the xs2010 schema
+            // is in the 2010 namespace, so major version 16 maps to it.
             currentNamespace = DetectOneNoteNamespace();
 
             if (string.IsNullOrEmpty(currentNamespace))
@@ -714,7 +718,7 @@ public class OneNoteHelper : MonoBehaviour
                 case "15":
                 // Versions 15 and 16 share the same namespace.
                 case "16":
-                    return "http://schemas.microsoft.com/office/onenote/2013/onenote";
+                    return "http://schemas.microsoft.com/office/onenote/2010/onenote";
                 case "17":
                     return "http://schemas.microsoft.com/office/onenote/2025/onenote";
                 default:

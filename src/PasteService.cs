@@ -38,10 +38,10 @@ public static class PasteService
         try
         {
             string command = "";
-            // The text goes inside a PowerShell single-quoted string, where the only character
-            // needing escape is ' itself, written as ''.
+            // The text goes inside a PowerShell single-quoted string, where the only characters
+            // needing escape are ' and the typographic quotes PowerShell also reads as ', each doubled.
             if (app == "Word")
-                command = "$word = [Runtime.InteropServices.Marshal]::GetActiveObject('Word.Application'); $word.Selection.TypeText('" + text.Replace("'", "''") + "')";
+                command = "$word = [Runtime.InteropServices.Marshal]::GetActiveObject('Word.Application'); $word.Selection.TypeText('" + System.Text.RegularExpressions.Regex.Replace(text, "['\u2018\u2019\u201A\u201B]", "$0$0") + "')";
             else if (app == "OneNote")
                 command = "$onenote = New-Object -ComObject OneNote.Application; $xml = ''; $onenote.GetHierarchy('', [Microsoft.Office.Interop.OneNote.HierarchyScope]::hsPages, [ref]$xml); # NOTE: Here you need pageId where to insert text (OneNote COM requires it)";
             // -EncodedCommand takes Base64 of UTF-16LE (Encoding.Unicode), so the command needs no
@@ -53,10 +53,13 @@ public static class PasteService
                 UseShellExecute = false,
                 CreateNoWindow = true
             };
-            System.Diagnostics.Process.Start(psi);
-            // True means only that powershell.exe started. The script is not awaited, so Insert
-            // stops here whenever the launch succeeds.
-            return true;
+            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(psi))
+            {
+                // The script is awaited: true only when it ran without error, so Insert falls back
+                // to pasting and typing otherwise.
+                process.WaitForExit();
+                return process.ExitCode == 0;
+            }
         }
         catch (Exception ex)
         {
@@ -80,7 +83,11 @@ public static class PasteService
         // Settings.
         unsafe { fixed (char* p = chars) Buffer.MemoryCopy(p, (void*)ptr, bytes, bytes); }
         GlobalUnlock(hMem);
-        SetClipboardData(13, hMem);
+        // The clipboard must be opened, owned by this app's window, and emptied before it takes
+        // data. Once set, the system owns hMem; otherwise it is freed and typing takes over.
+        bool set = OpenClipboard(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle) && EmptyClipboard() && SetClipboardData(13, hMem) != IntPtr.Zero;
+        CloseClipboard();
+        if (!set) { GlobalFree(hMem); return false; }
         if (_lastNonUnityHwnd != IntPtr.Zero)
         {
             // 0x0302 is WM_PASTE, sent to the window UpdateForeground last saw. Returning false
@@ -117,6 +124,14 @@ public static class PasteService
     private static extern bool SetForegroundWindow(IntPtr hWnd);
     [DllImport("user32.dll", EntryPoint = "SetClipboardData")]
     private static extern IntPtr SetClipboardData(uint uFormat, IntPtr hMem);
+    [DllImport("user32.dll", EntryPoint = "OpenClipboard")]
+    private static extern bool OpenClipboard(IntPtr hWndNewOwner);
+    [DllImport("user32.dll", EntryPoint = "EmptyClipboard")]
+    private static extern bool EmptyClipboard();
+    [DllImport("user32.dll", EntryPoint = "CloseClipboard")]
+    private static extern bool CloseClipboard();
+    [DllImport("kernel32.dll", EntryPoint = "GlobalFree")]
+    private static extern IntPtr GlobalFree(IntPtr hMem);
     [DllImport("kernel32.dll", EntryPoint = "GlobalAlloc")]
     private static extern IntPtr GlobalAlloc(uint uFlags, UIntPtr dwBytes);
     [DllImport("kernel32.dll", EntryPoint = "GlobalLock")]
@@ -183,11 +198,14 @@ public static class PasteService
     struct INPUT { public uint type; public InputUnion U; }
 
     /// <summary>
-    /// Explicit layout with the member at offset 0 mirrors the native union; only the keyboard
-    /// member is declared.
+    /// Explicit layout with the members at offset 0 mirrors the native union. The mouse member, its
+    /// largest, is declared only so INPUT has the native size that SendInput checks.
     /// </summary>
     [StructLayout(LayoutKind.Explicit)]
-    struct InputUnion { [FieldOffset(0)] public KEYBDINPUT ki; }
+    struct InputUnion { [FieldOffset(0)] public MOUSEINPUT mi; [FieldOffset(0)] public KEYBDINPUT ki; }
+
+    [StructLayout(LayoutKind.Sequential)]
+    struct MOUSEINPUT { public int dx, dy; public uint mouseData, dwFlags, time; public IntPtr dwExtraInfo; }
 
     [StructLayout(LayoutKind.Sequential)]
     struct KEYBDINPUT { public ushort wVk, wScan; public uint dwFlags, time; public IntPtr dwExtraInfo; }
@@ -211,7 +229,7 @@ public static class PasteService
 
         // PowerShell COM insert for word and onenote
         if (InsertWithPowerShell("Word", text)) return;
-        // Reached only when launching the Word script threw.
+        // Reached when the Word script failed or could not be launched.
         if (InsertWithPowerShell("OneNote", text)) return;
 
         // && means paste is always tried first. Typing runs only when paste returned false and

@@ -28,6 +28,7 @@ public class TestElevenLabsUI : MonoBehaviour
     [DllImport("user32.dll", EntryPoint = "GetActiveWindow")]
     private static extern IntPtr GetActiveWindow();
     private static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
+    private static readonly IntPtr HWND_NOTOPMOST = new IntPtr(-2);
     private const uint SWP_NOSIZE = 0x0001;
     private const uint SWP_NOMOVE = 0x0002;
 
@@ -105,7 +106,7 @@ public class TestElevenLabsUI : MonoBehaviour
             IntPtr hWnd = GetActiveWindow();
             if (hWnd != IntPtr.Zero)
             {
-                SetWindowPos(hWnd, IntPtr.Zero, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE);
+                SetWindowPos(hWnd, HWND_NOTOPMOST, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE);
                 Debug.Log("Window state restored (Windows).");
             }
         }

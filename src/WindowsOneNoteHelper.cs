@@ -67,7 +67,7 @@ public class WindowsOneNoteHelper : MonoBehaviour
                 string oneNotePath = GetOneNotePath();
                 if (!string.IsNullOrEmpty(oneNotePath))
                 {
-                    System.Diagnostics.Process.Start(oneNotePath);
+                    System.Diagnostics.Process.Start(oneNotePath)?.Dispose();
                     if (enableLogging) UnityEngine.Debug.Log("[OneNoteHelper] Starting OneNote...");
                     // A fixed 2 s wait. If no ONENOTE process exists afterwards, the error branch
                     // below runs.
@@ -86,8 +86,7 @@ public class WindowsOneNoteHelper : MonoBehaviour
                     SetForegroundWindow(oneNoteWindow);
                     // activationDelay is in seconds; 0.8 becomes an 800 ms sleep.
                     Thread.Sleep((int)(activationDelay * 1000));
-                    SendKeysViaPowerShell(text);
-                    if (enableLogging) UnityEngine.Debug.Log("[OneNoteHelper] Sent text: " + text);
+                    if (SendKeysViaPowerShell(text) && enableLogging) UnityEngine.Debug.Log("[OneNoteHelper] Sent text: " + text);
                 }
                 else
                 {
@@ -98,6 +97,7 @@ public class WindowsOneNoteHelper : MonoBehaviour
             {
                 UnityEngine.Debug.LogError("[OneNoteHelper] Unable to start or find OneNote.");
             }
+            foreach (var process in processes) process.Dispose();
         }
         catch (System.Exception e)
         {
@@ -121,12 +121,12 @@ public class WindowsOneNoteHelper : MonoBehaviour
         return null;
     }
 
-    private void SendKeysViaPowerShell(string text)
+    private bool SendKeysViaPowerShell(string text)
     {
         // SendKeys treats + ^ % ~ ( ) { } [ ] as commands, so each is wrapped in braces to type it
-        // literally, e.g. "a+b" becomes "a{+}b". Quotes are doubled afterwards for the PowerShell
-        // literal.
-        string escapedText = Regex.Replace(text, @"[+^%~(){}\[\]]", "{$0}").Replace("'", "''");
+        // literally, e.g. "a+b" becomes "a{+}b". Quotes, ' and the typographic ones PowerShell also
+        // reads as ', are doubled afterwards for the PowerShell literal.
+        string escapedText = Regex.Replace(Regex.Replace(text, @"[+^%~(){}\[\]]", "{$0}"), "['\u2018\u2019\u201A\u201B]", "$0$0");
         string cmd = "Add-Type -AssemblyName System.Windows.Forms; [System.Windows.Forms.SendKeys]::SendWait('" + escapedText + "')";
         using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
         {
@@ -139,8 +139,11 @@ public class WindowsOneNoteHelper : MonoBehaviour
         }))
         {
             // Blocks until SendWait has typed everything. The using block disposes the process
-            // handle.
+            // handle. A failed script is logged with its error output and not taken as sent.
+            string error = process.StandardError.ReadToEnd();
             process.WaitForExit();
+            if (process.ExitCode != 0) UnityEngine.Debug.LogError("[OneNoteHelper] Typing failed: " + error);
+            return process.ExitCode == 0;
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.Office.Interop.OneNote;
@@ -10,7 +12,7 @@ using Xunit;
 [Collection("scene")]
 public class OneNoteTests
 {
-    private static readonly XNamespace one = "http://schemas.microsoft.com/office/onenote/2013/onenote";
+    private static readonly XNamespace one = "http://schemas.microsoft.com/office/onenote/2010/onenote";
     private readonly SceneFixture fixture;
 
     public OneNoteTests(SceneFixture fixture)
@@ -49,6 +51,21 @@ public class OneNoteTests
 
         scene.Click("OneNoteKill");
         Assert.True(scene.Wait(5, () => fixture.Logged("No OneNote processes found to kill")));
+    }
+
+    [Fact]
+    public void OneNoteLaunchesOnceItsCleanupEnds()
+    {
+        Scene scene = fixture.Start();
+        string cleanup = Path.Combine(Path.GetTempPath(), "onenotecleanup");
+        File.Delete(cleanup);
+        File.CreateSymbolicLink(cleanup, "/bin/sleep");
+        using (Process.Start(cleanup, "2"))
+        {
+            scene.Click("OneNote");
+            Assert.True(fixture.Logged("OneNote is cleaning up. Waiting for completion..."));
+            Assert.True(scene.Wait(8, () => fixture.Logged("OneNote is not running. Launching...")));
+        }
     }
 
     [Fact]

@@ -42,9 +42,12 @@ namespace Microsoft.Office.Interop.OneNote
         void UpdatePageContent(string bstrPageChangesXmlIn, DateTime dateExpectedLastModified, XMLSchema xsSchema, bool force);
     }
 
+    /// <summary>
+    /// Its XML is in the namespace of the xs2010 schema, the one schema the scripts ask for.
+    /// </summary>
     public class ApplicationClass : Application
     {
-        private static readonly XNamespace one = "http://schemas.microsoft.com/office/onenote/2013/onenote";
+        private static readonly XNamespace one = "http://schemas.microsoft.com/office/onenote/2010/onenote";
         private static readonly XElement notebooks;
         private static readonly Dictionary<string, XElement> pages = new Dictionary<string, XElement>();
         private static readonly object gate = new object();
