@@ -42,13 +42,13 @@ public class TestElevenLabsUI : MonoBehaviour
         // The last instance to wake becomes the shared instance.
         instance = this;
     }
-    private int orignalWidth;
+    private int originalWidth;
     private int originalHeight;
     void Start()
     {
         // The native monitor size is read once. Mini mode is a quarter of it per side, e.g.
         // 1920×1080 becomes 480×270.
-        orignalWidth = Display.main.systemWidth;
+        originalWidth = Display.main.systemWidth;
         originalHeight = Display.main.systemHeight;
         sendButton.onClick.AddListener(() =>
         {
@@ -80,7 +80,7 @@ public class TestElevenLabsUI : MonoBehaviour
     public void ResizeScreen()
     {
         //Set Screen Resolution 
-        Screen.SetResolution(orignalWidth / 4, originalHeight / 4, FullScreenMode.Windowed);
+        Screen.SetResolution(originalWidth / 4, originalHeight / 4, FullScreenMode.Windowed);
         // The method is named by a string here, so a rename breaks this call without a compile
         // error, unlike the nameof below.
         Invoke("SetWindowAlwaysOnTop", 0.2f);
@@ -89,14 +89,14 @@ public class TestElevenLabsUI : MonoBehaviour
     {
         //Set Screen Resolution 
 
-        Screen.SetResolution(orignalWidth, originalHeight, FullScreenMode.Windowed);
+        Screen.SetResolution(originalWidth, originalHeight, FullScreenMode.Windowed);
         Invoke(nameof(RestoreWindowState), 0.2f);
     }
     private void OnApplicationQuit()
     {
         // Runs on exit so the window is left at full size.
         RestoreWindowState();
-        Screen.SetResolution(orignalWidth, originalHeight, FullScreenMode.Windowed);
+        Screen.SetResolution(originalWidth, originalHeight, FullScreenMode.Windowed);
     }
     private void RestoreWindowState()
     {
