@@ -44,9 +44,9 @@ public class LocalServer : MonoBehaviour
 
     void Update()
     {
-        string ss = GUIUtility.systemCopyBuffer;
+        string clipboardText = GUIUtility.systemCopyBuffer;
 
-        if (!string.IsNullOrEmpty(ss) && ss != lastClipboard)
+        if (!string.IsNullOrEmpty(clipboardText) && clipboardText != lastClipboard)
         {
             // A copy is taken up only while the app is unfocused or no legacy InputField is
             // selected, so text copied inside the app's own fields is not offered for reading.
@@ -54,8 +54,8 @@ public class LocalServer : MonoBehaviour
             {
                 // Recorded before handling so the same clipboard text is never handled twice on
                 // later frames.
-                lastClipboard = ss;
-                HandleNewClipboard(ss);
+                lastClipboard = clipboardText;
+                HandleNewClipboard(clipboardText);
             }
         }
     }
