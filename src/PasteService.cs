@@ -75,8 +75,8 @@ public static class PasteService
         // the terminator; "Hi" becomes 3 chars and 6 bytes.
         char[] chars = (text + "\0").ToCharArray();
         uint bytes = (uint)(chars.Length * 2);
-        // 0x0002 is GMEM_MOVEABLE, the allocation kind clipboard data handles use.
-        IntPtr hMem = GlobalAlloc(0x0002, (UIntPtr)bytes);
+        // GMEM_MOVEABLE is the allocation kind clipboard data handles use.
+        IntPtr hMem = GlobalAlloc(GMEM_MOVEABLE, (UIntPtr)bytes);
         if (hMem == IntPtr.Zero) return false;
         IntPtr ptr = GlobalLock(hMem);
         // fixed pins the array during the copy. Building this needs unsafe code enabled in Player
@@ -85,14 +85,14 @@ public static class PasteService
         GlobalUnlock(hMem);
         // The clipboard must be opened, owned by this app's window, and emptied before it takes
         // data. Once set, the system owns hMem; otherwise it is freed and typing takes over.
-        bool set = OpenClipboard(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle) && EmptyClipboard() && SetClipboardData(13, hMem) != IntPtr.Zero;
+        bool set = OpenClipboard(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle) && EmptyClipboard() && SetClipboardData(CF_UNICODETEXT, hMem) != IntPtr.Zero;
         CloseClipboard();
         if (!set) { GlobalFree(hMem); return false; }
         if (_lastNonUnityHwnd != IntPtr.Zero)
         {
-            // 0x0302 is WM_PASTE, sent to the window UpdateForeground last saw. Returning false
-            // when none was recorded lets Insert fall back to typing.
-            SendMessage(_lastNonUnityHwnd, 0x0302, IntPtr.Zero, IntPtr.Zero);
+            // WM_PASTE goes to the window UpdateForeground last saw. Returning false when none
+            // was recorded lets Insert fall back to typing.
+            SendMessage(_lastNonUnityHwnd, WM_PASTE, IntPtr.Zero, IntPtr.Zero);
             return true;
         }
         return false;
@@ -103,11 +103,10 @@ public static class PasteService
     {
         foreach (char c in text)
         {
-            // type 1 is keyboard input. Flag 4 (KEYEVENTF_UNICODE) with wVk 0 sends the UTF-16
-            // unit in wScan, independent of the keyboard layout; adding 2 (KEYEVENTF_KEYUP)
-            // releases it.
-            INPUT down = new INPUT { type = 1, U = new InputUnion { ki = new KEYBDINPUT { wVk = 0, wScan = c, dwFlags = 4 } } };
-            INPUT up = new INPUT { type = 1, U = new InputUnion { ki = new KEYBDINPUT { wVk = 0, wScan = c, dwFlags = 4 | 2 } } };
+            // KEYEVENTF_UNICODE with wVk 0 sends the UTF-16 unit in wScan, independent of the
+            // keyboard layout; adding KEYEVENTF_KEYUP releases it.
+            INPUT down = new INPUT { type = INPUT_KEYBOARD, U = new InputUnion { ki = new KEYBDINPUT { wVk = 0, wScan = c, dwFlags = KEYEVENTF_UNICODE } } };
+            INPUT up = new INPUT { type = INPUT_KEYBOARD, U = new InputUnion { ki = new KEYBDINPUT { wVk = 0, wScan = c, dwFlags = KEYEVENTF_UNICODE | KEYEVENTF_KEYUP } } };
             SendInput(1, new INPUT[] { down }, Marshal.SizeOf(typeof(INPUT)));
             SendInput(1, new INPUT[] { up }, Marshal.SizeOf(typeof(INPUT)));
         }
@@ -149,9 +148,6 @@ public static class PasteService
     [DllImport("user32.dll", EntryPoint = "SendMessage")]
     private static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
 
-    /// <summary>
-    /// These match the literal values used in the methods above; change both together.
-    /// </summary>
     private const int SW_RESTORE = 9;
     private const uint CF_UNICODETEXT = 13;
     private const uint GMEM_MOVEABLE = 0x0002;
