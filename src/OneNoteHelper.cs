@@ -713,10 +713,9 @@ public class OneNoteHelper : MonoBehaviour
 
             switch (version)
             {
+                // Versions 14 to 16 share the same namespace.
                 case "14":
-                    return "http://schemas.microsoft.com/office/onenote/2010/onenote";
                 case "15":
-                // Versions 15 and 16 share the same namespace.
                 case "16":
                     return "http://schemas.microsoft.com/office/onenote/2010/onenote";
                 case "17":
